@@ -1,4 +1,3 @@
-using GALREVAN.Framework.Business.Repositories;
 using GALREVAN.Framework.Common;
 using GALREVAN.WidgetMng.Entities;
 using GALREVAN.WidgetMng.Models;

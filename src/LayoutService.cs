@@ -3,7 +3,6 @@ using LinqKit;
 using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Entities;
-using GALREVAN.Framework.Repositories;
 using GALREVAN.WidgetMng.Entities;
 using GALREVAN.WidgetMng.Models;
 using GALREVAN.WidgetMng.Models.Interfaces;

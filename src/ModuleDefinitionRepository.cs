@@ -1,6 +1,5 @@
 using GALREVAN.Framework.Cache;
 using GALREVAN.Framework.Common;
-using GALREVAN.Framework.DB;
 using GALREVAN.Framework.DB.Extensions;
 using System;
 using System.Collections.Generic;

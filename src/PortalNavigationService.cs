@@ -1,9 +1,6 @@
 using GALREVAN.Framework.Business;
 using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Entities;
-using GALREVAN.Framework.Models;
-using GALREVAN.WidgetMng.Business.Interfaces;
-using GALREVAN.WidgetMng.Db.Repositories.Interfaces;
 using GALREVAN.WidgetMng.Entities;
 using GALREVAN.WidgetMng.Models.Navigation;
 using LinqKit;

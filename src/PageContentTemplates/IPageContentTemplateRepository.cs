@@ -20,10 +20,9 @@ namespace GALREVAN.WidgetMng.Business.PageContentTemplates
         Task<PageContentTemplateEntity> FindByCodeAsync(Guid applicationId, string code);
 
         /// <summary>
-        /// Returns a PageContentEntity, not a template, and by its name also matches deleted
-        /// records.
+        /// Also matches deleted templates, so a code still held by a removed template can be seen.
         /// </summary>
-        Task<PageContentEntity> FindByCodeIncludeIsDeletedAsync(Guid applicationId, string code);
+        Task<PageContentTemplateEntity> FindByCodeIncludeIsDeletedAsync(Guid applicationId, string code);
 
         Task<IEnumerable<PageContentTemplateEntity>> SaveAsync(Guid applicationId, IEnumerable<PageContentTemplateEntity> entities, Guid actorId);
 

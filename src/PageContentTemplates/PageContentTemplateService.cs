@@ -61,15 +61,14 @@ namespace GALREVAN.WidgetMng.Business.PageContentTemplates
         public virtual async Task<BasePageContentLayoutModel> FindPageLayoutByPageAsync(Guid applicationId, Guid id)
         {
             var res = await FindAsync(applicationId, id);
-            // A template with no layout id yields null rather than a layout lookup. The layout
-            // itself is looked up by code, not by id, so the result reflects whatever layout now
-            // holds that code.
+            // A template with no layout id yields null rather than a layout lookup. The layout is
+            // looked up by the template's layout id, the one value that a saved template holds.
             if (res == null || (res != null && res.LayoutId == Guid.Empty))
             {
                 return null;
             }
 
-            var layout = await _layoutService.FindByCodeAsync(applicationId, res.LayoutCode);
+            var layout = await _layoutService.FindAsync(applicationId, res.LayoutId);
             return new BasePageContentLayoutModel()
             {
                 Id = res.Id,
@@ -259,8 +258,8 @@ public virtual async Task<IEnumerable<PageContentTemplateResponseModel>> SaveAsy
         }
 
         /// <summary>
-        /// The given modules only get tracking stamps; they are not added to the loaded template
-        /// before it is patched, so the saved template comes from the stored copy.
+        /// The given modules get tracking stamps and are added to the loaded template's modules
+        /// before it is patched.
         /// </summary>
         public virtual async Task<PageContentTemplateResponseModel> AddModuleAsync(Guid applicationId, Guid pageTemplateId, IEnumerable<PageModuleInfo> modules, RequestUser actor)
         {
@@ -275,6 +274,8 @@ public virtual async Task<IEnumerable<PageContentTemplateResponseModel>> SaveAsy
                 module.CreateTracking(actor.UserId);
                 module.UpdateTracking(actor.UserId);
             }
+            pageTemplate.PageModulesInfo ??= new List<PageModuleInfo>();
+            pageTemplate.PageModulesInfo.AddRange(modules);
 
             var result =
                 await _pageContentTemplateRepository.PatchUpdateAsync(applicationId, pageTemplateId, pageTemplate, actor);
