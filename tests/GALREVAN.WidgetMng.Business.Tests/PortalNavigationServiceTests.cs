@@ -24,7 +24,8 @@ namespace GALREVAN.WidgetMng.Business.Tests
             var found = await host.Run((IPortalNavigationService s) => s.FindAsync(app, home.Id));
             Assert.Equal(("Start", "/start", null), (found.Name, found.UrlPath, found.LabelsObjs));
             Assert.Equal(new[] { "home" }, (await host.Run((IPortalNavigationService s) => s.ListAllAsync(app, new PortalNavigationQueryModel { IsPublish = true }))).Select(x => x.Code));
-            Assert.Equal(2, (await host.Run((IPortalNavigationService s) => s.GetAllAsync(app, new PortalNavigationQueryModel()))).TotalRecords);
+            var page = await host.Run((IPortalNavigationService s) => s.GetAllAsync(app, new PortalNavigationQueryModel { Sort = "-Code", PageSize = 1, CurrentPage = 2 }));
+            Assert.Equal((2, 2, "draft"), (page.TotalRecords, page.TotalPages, page.Content.Single().Code));
             Assert.Equal("Draft", (await host.Run((IPortalNavigationService s) => s.FindByCodeAsync(app, "draft"))).Name);
             Assert.False(await host.Run((IPortalNavigationService s) => s.IsCodeAvailable(app, "home", null)));
             Assert.True(await host.Run((IPortalNavigationService s) => s.IsCodeAvailable(app, "home", home.Id)));
