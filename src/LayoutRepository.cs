@@ -93,7 +93,7 @@ namespace GALREVAN.WidgetMng.Business
         public virtual async Task<LayoutEntity> FindByCodeIncludeIsDeletedAsync(Guid applicationId, string code)
         {
             return await _dbContext.LayoutEntities.AsNoTracking()
-                .FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Code == code && !x.IsDeleted);
+                .FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Code == code);
         }
         /// <summary>
     /// SaveAsync
@@ -110,12 +110,12 @@ namespace GALREVAN.WidgetMng.Business
             foreach (var e in entities)
             {
                 LayoutEntity? x = null;
-                // A non-empty Code takes priority over Id. When a live layout with that code
-                // exists in the application, its Id replaces whatever Id the request carried, so
-                // the request updates that row.
+                // A non-empty Code takes priority over Id. When a layout with that code, live or
+                // deleted, exists in the application, its Id replaces whatever Id the request
+                // carried, so the request updates (and undeletes) that row.
                 if (!string.IsNullOrEmpty(e.Code))
                 {
-                    x = await FindByCodeAsync(applicationId, e.Code);
+                    x = await FindByCodeIncludeIsDeletedAsync(applicationId, e.Code);
                     if (x != null)
                     {
                         e.Id = x.Id;
@@ -211,6 +211,7 @@ namespace GALREVAN.WidgetMng.Business
                 if (x == null)
                 {
                     x = GALREVAN.Framework.Common.AutoMapperUtils.AutoMap<LayoutPatchUpdateRequestModel, LayoutEntity>(entity);
+                    x.ApplicationId = applicationId;
                     x.CreateTracking(actorId);
                     createNew = true;
                 }

@@ -120,9 +120,8 @@ namespace GALREVAN.WidgetMng.Business
                 }
                 else
                 {
-                    // FindAsync goes through the cache and filters out deleted rows, so a
-                    // soft-deleted record with this id is not found here.
-                    entity = await FindAsync(applicationId, e.Id);
+                    // Deleted rows are found too, so re-creating a deleted code revives its row.
+                    entity = await _dbContext.ModuleContentEntities.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == e.Id);
                 }
 
                 if(entity == null)

@@ -273,10 +273,9 @@ namespace GALREVAN.WidgetMng.Business
                 else if (!string.IsNullOrEmpty(entity.Code))
                 {
                     exist = await _pageContentRepository.FindByCodeAsync(applicationId, entity.Code);
-                    // When only a code is given, a fresh id is derived from the application, the
-                    // code and the current time, so saving the same code at two different moments
-                    // gives two different ids.
-                    entity.Id = $"{applicationId}-{entity.Code}-{DateTime.Now}".GenerateGuidFromString();
+                    // When only a code is given, the page holding that code keeps its id; otherwise
+                    // an id is derived from the application, the code and the current time.
+                    entity.Id = exist?.Id ?? $"{applicationId}-{entity.Code}-{DateTime.Now}".GenerateGuidFromString();
                 }
 
                 if (string.IsNullOrEmpty(entity.Code) && !string.IsNullOrEmpty(entity.Name))

@@ -291,16 +291,14 @@ public virtual async Task<IEnumerable<PageContentTemplateResponseModel>> SaveAsy
                 throw new ArgumentException("PageTemplateNotFound");
             }
 
-            var moduleInfo = pageTemplate.PageModulesInfo.FirstOrDefault(item => item.Id.Equals(moduleId));
+            var moduleInfo = pageTemplate.PageModulesInfo?.FirstOrDefault(item => item.Id.Equals(moduleId));
             if (moduleInfo == null)
             {
                 throw new ArgumentException("PageTemplateModuleNotFound");
             }
 
-            // The matched module gets ModuleId set to the moduleId argument, the same value that
-            // was used to match its Id.
+            // The matched module keeps its ModuleId, the module definition it shows.
             moduleInfo.PageId = pageTemplateId;
-            moduleInfo.ModuleId = moduleId;
             moduleInfo.Title = module.Title;
             moduleInfo.Description = module.Description;
             moduleInfo.ImageUrl = module.ImageUrl;

@@ -16,7 +16,7 @@ namespace GALREVAN.WidgetMng.Business.Tests
             var batch = (await host.Run((ILayoutService s) => s.SaveAsync(app, new[]
             {
                 new LayoutRequestModel { Code = "side", Name = "Side bar" },
-                new LayoutRequestModel { Code = "wide", Name = "Wide" }
+                new LayoutRequestModel { Code = "wide", Name = "Wide Screen" }
             }, host.Actor))).ToList();
 
             Assert.Equal(2, batch.Count);
@@ -24,7 +24,7 @@ namespace GALREVAN.WidgetMng.Business.Tests
             Assert.Equal(new[] { "top", "body" }, found.Panes);
             Assert.Equal(batch[0].Id, (await host.Run((ILayoutService s) => s.FindByCodeAsync(app, "side"))).Id);
 
-            var page = await host.Run((ILayoutService s) => s.GetAllAsync(app, new LayoutQueryModel { FullTextSearch = "wide" }));
+            var page = await host.Run((ILayoutService s) => s.GetAllAsync(app, new LayoutQueryModel { FullTextSearch = "screen" }));
             Assert.Equal(1, page.TotalRecords);
             Assert.Equal("wide", page.Content.Single().Code);
 
@@ -39,6 +39,12 @@ namespace GALREVAN.WidgetMng.Business.Tests
             Assert.Equal(main.Id, (await host.Run((ILayoutService s) => s.DeleteAsync(app, main.Id, host.Actor))).Id);
             Assert.Null(await host.Run((ILayoutService s) => s.FindAsync(app, main.Id)));
             Assert.Null(await host.Run((ILayoutService s) => s.FindByCodeAsync(app, "main")));
+
+            var again = await host.Run((ILayoutService s) => s.SaveAsync(app, new LayoutRequestModel { Code = "main", Name = "Main again" }, host.Actor));
+            Assert.Equal(main.Id, again.Id);
+            Assert.Equal("Main again", (await host.Run((ILayoutService s) => s.FindByCodeAsync(app, "main"))).Name);
+            var created = await host.Run((ILayoutService s) => s.PatchUpdateAsync(app, new LayoutPatchUpdateRequestModel { Code = "new", Name = "New" }, host.Actor));
+            Assert.Equal("New", (await host.Run((ILayoutService s) => s.FindAsync(app, created.Id))).Name);
         }
     }
 }

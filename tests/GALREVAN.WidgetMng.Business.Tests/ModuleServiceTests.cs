@@ -25,6 +25,8 @@ namespace GALREVAN.WidgetMng.Business.Tests
             await host.Run((IModuleDefinitionService s) => s.DeleteManyAsync(app, new[] { weather.Id, clock.Id }, host.Actor));
             Assert.Null(await host.Run((IModuleDefinitionService s) => s.FindAsync(app, weather.Id)));
             Assert.Equal(0, (await host.Run((IModuleDefinitionService s) => s.GetAllAsync(app, new ModuleDefinitionQueryModel()))).TotalRecords);
+            var again = await host.Run((IModuleDefinitionService s) => s.SaveAsync(app, new ModuleDefinitionEntity { Code = "weather", Name = "Weather again" }, host.Actor));
+            Assert.Equal(weather.Id, again.Id);
         }
 
         [Fact]
@@ -46,6 +48,10 @@ namespace GALREVAN.WidgetMng.Business.Tests
             await host.Run((IModuleContentService s) => s.DeleteManyAsync(app, new[] { news.Id, offer.Id }, host.Actor));
             Assert.Null(await host.Run((IModuleContentService s) => s.FindAsync(app, news.Id)));
             Assert.Null(await host.Run((IModuleContentService s) => s.FindByCodeAsync(app, "offer")));
+
+            var again = await host.Run((IModuleContentService s) => s.SaveAsync(app, new ModuleContentEntity { Code = "news", Title = "News again" }, host.Actor));
+            Assert.Equal(news.Id, again.Id);
+            Assert.Equal("News again", (await host.Run((IModuleContentService s) => s.FindAsync(app, news.Id))).Title);
         }
     }
 }

@@ -29,6 +29,10 @@ namespace GALREVAN.WidgetMng.Business.Tests
             Assert.Equal((main.Id, "/main.html"), (homeLayout.LayoutId, homeLayout.LayoutPath));
             Assert.Equal(side.Id, (await host.Run((IPageContentService s) => s.FindPageLayoutByPageAsync(app, about.Id))).LayoutId);
 
+            await Task.Delay(1100);
+            var again = await host.Run((IPageContentService s) => s.SaveAsync(app, new PageContentRequestModel { Code = "home-page", Name = "Home" }, host.Actor));
+            Assert.Equal(home.Id, again.Id);
+
             await host.Run((IPageContentService s) => s.DeleteAsync(app, home.Id, host.Actor));
             Assert.Null(await host.Run((IPageContentService s) => s.FindAsync(app, home.Id)));
             Assert.Null(await host.Run((IPageContentService s) => s.FindByUriAsync(app, "home-page")));

@@ -1,4 +1,5 @@
 using GALREVAN.WidgetMng.Business.PageContentTemplates;
+using GALREVAN.WidgetMng.Entities;
 using GALREVAN.WidgetMng.Models;
 using GALREVAN.WidgetMng.Models.PagesModels;
 
@@ -27,11 +28,12 @@ namespace GALREVAN.WidgetMng.Business.Tests
             Assert.Equal(("Spring campaign", "Campaign", 1), (patched.Title, patched.Name, patched.PageModulesInfo.Count));
 
             var newsId = Guid.NewGuid();
-            await host.Run((IPageContentTemplateService s) => s.AddModuleAsync(app, template.Id, new PageModuleInfo { Id = newsId, Code = "news", Title = "News" }, host.Actor));
+            var newsModule = await host.Run((IModuleDefinitionService s) => s.SaveAsync(app, new ModuleDefinitionEntity { Code = "news" }, host.Actor));
+            await host.Run((IPageContentTemplateService s) => s.AddModuleAsync(app, template.Id, new PageModuleInfo { Id = newsId, Code = "news", Title = "News", ModuleId = newsModule.Id, ModuleCode = "news" }, host.Actor));
             Assert.Equal(new[] { heroId, newsId }, (await host.Run((IPageContentTemplateService s) => s.GetAllModuleAsync(app, template.Id))).Select(x => x.Id));
             Assert.Equal("News", (await host.Run((IPageContentTemplateService s) => s.GetModuleAsync(app, template.Id, newsId))).Title);
 
-            await host.Run((IPageContentTemplateService s) => s.UpdateModuleAsync(app, template.Id, newsId, new PageModuleRequestModel { Title = "Latest news", Pane = "hero" }, host.Actor));
+            await host.Run((IPageContentTemplateService s) => s.UpdateModuleAsync(app, template.Id, newsId, new PageModuleRequestModel { Title = "Latest news", Pane = "hero", IsPublish = true }, host.Actor));
             var modules = (await host.Run((IPageContentTemplateService s) => s.ListPageModulesByPageAsync(app, template.Id))).ToList();
             Assert.Equal(("Latest news", "hero"), (modules[1].Title, modules[1].Pane));
 
@@ -43,6 +45,7 @@ namespace GALREVAN.WidgetMng.Business.Tests
             var page = await host.Run((IPageContentService s) => s.SaveAsync(app, new PageContentRequestModel { Name = "Spring", PageTemplateId = template.Id }, host.Actor));
             Assert.Equal(new[] { heroId, newsId }, (await host.Run((IPageContentService s) => s.ListPageModulesByPageAsync(app, page.Id))).Select(x => x.Id));
             Assert.Equal("landing", (await host.Run((IPageContentService s) => s.FindPageLayoutByPageAsync(app, page.Id))).LayoutCode);
+            Assert.Equal(new[] { "news" }, (await host.Run((IPageContentService s) => s.ListPublishedPageModulesByPageAsync(app, page.Id))).Select(x => x.Code));
 
             await host.Run((IPageContentTemplateService s) => s.DeleteManyAsync(app, new[] { template.Id }, host.Actor));
             Assert.Null(await host.Run((IPageContentTemplateService s) => s.FindAsync(app, template.Id)));

@@ -56,7 +56,7 @@ namespace GALREVAN.WidgetMng.Business.Tests
         {
             using var host = new WidgetMngHost();
             var app = host.ApplicationId;
-            var template = await host.Run((IPageContentTemplateService s) => s.SaveAsync(app, new PageContentTemplateRequestModel { Code = "plain", PageModulesInfo = new List<PageModuleInfo> { new PageModuleInfo { Id = Guid.NewGuid() } } }, host.Actor));
+            var template = await host.Run((IPageContentTemplateService s) => s.SaveAsync(app, new PageContentTemplateRequestModel { Code = "plain" }, host.Actor));
 
             Assert.Equal("ModuleDefinitionNotFound", await host.ErrorOf((IModuleDefinitionService s) => s.DeleteManyAsync(app, new[] { Guid.NewGuid() }, host.Actor)));
             Assert.Equal("PageTemplateNotFound", await host.ErrorOf((IPageContentTemplateService s) => s.GetAllModuleAsync(app, Guid.NewGuid())));
