@@ -124,7 +124,7 @@ namespace GALREVAN.WidgetMng.Business
                     entity = await _dbContext.ModuleContentEntities.AsNoTracking().FirstOrDefaultAsync(x => x.ApplicationId == applicationId && x.Id == e.Id);
                 }
 
-                if(entity == null)
+                if(entity == null && !string.IsNullOrEmpty(e.Code))
                 {
                     // Falls back to an existing live record with the same code, so an item whose
                     // id is unknown or empty updates that record instead of inserting a second
@@ -216,14 +216,14 @@ namespace GALREVAN.WidgetMng.Business
                 lstExist.Add(moduleContent);
             }
 
-            // Cache keys are removed before the save; a read between here and SaveChanges can
-            // cache the not yet deleted row again.
+            // Cache keys are removed only after the save, so no read can cache the row again while it
+            // is not yet deleted.
+            await _dbContext.SaveChangesAsync();
             foreach (var id in deleteIds)
             {
                 InvalidCache(applicationId, id);
             }
 
-            await _dbContext.SaveChangesAsync();
             return lstExist;
         }
 

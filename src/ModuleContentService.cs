@@ -85,8 +85,9 @@ namespace GALREVAN.WidgetMng.Business
         public virtual async Task<IEnumerable<ModuleContentEntity>> SaveAsync(Guid applicationId, IEnumerable<ModuleContentEntity> moduleContents, RequestUser actor)
         {
             // If any item belongs to a different application, every item in the batch gets a new
-            // id, so copying contents into an application creates new rows.
-            bool createInNewApp = moduleContents.Any(x => x.ApplicationId != applicationId);
+            // id, so copying contents into an application creates new rows. An item with no
+            // application is adopted below and is no copy.
+            bool createInNewApp = moduleContents.Any(x => x.ApplicationId != Guid.Empty && x.ApplicationId != applicationId);
             foreach (ModuleContentEntity m in moduleContents)
             {
                 if (m.ApplicationId == Guid.Empty)
@@ -132,12 +133,16 @@ namespace GALREVAN.WidgetMng.Business
         }
 
         /// <summary>
-        /// Throws ArgumentException with a message key; a null code would fail inside
-        /// Regex.IsMatch.
+        /// Throws ArgumentException with a message key; a content with no code has nothing to check.
         /// </summary>
         protected virtual async Task IsValidCode(Guid applicationId, ModuleContentEntity module)
         {
-            // Only letters, digits, underscore and hyphen pass; an empty code fails here.
+            if (string.IsNullOrEmpty(module.Code))
+            {
+                return;
+            }
+
+            // Only letters, digits, underscore and hyphen pass.
             if (!Regex.IsMatch(module.Code, @"^[\w-]+$"))
             {
                 throw new ArgumentException("ModuleCodeContainSpecialCharacter");

@@ -170,7 +170,7 @@ namespace GALREVAN.WidgetMng.Business
                     current = await this.FindAsync(applicationId, input.Id);
                 }
 
-                if (current == null)
+                if (current == null && !string.IsNullOrEmpty(input.Code))
                 {
                     // Matching by code lets an input with an unknown or fresh id update the live
                     // row that already has its code instead of adding a duplicate.
@@ -266,14 +266,13 @@ namespace GALREVAN.WidgetMng.Business
                 lstExist.Add(m);
             }
 
-            // Cache keys are removed before the save, so a read in between can cache the row
-            // again.
+            // Cache keys are removed only after the save, so a read in between cannot cache the
+            // not yet deleted row again.
+            await _dbContext.SaveChangesAsync();
             foreach (var id in deleteIds)
             {
                 this.InvalidCache(applicationId, id);
             }
-
-            await _dbContext.SaveChangesAsync();
 
             return lstExist;
         }

@@ -117,8 +117,8 @@ namespace GALREVAN.WidgetMng.Business
         {
             // This is computed once for the whole batch. If any item carries a different
             // ApplicationId, every item in the batch gets its id regenerated below, including
-            // items already in this application.
-            var createInNewApp = moduleDefinitions.Any(x => x.ApplicationId != applicationId);
+            // items already in this application. An empty ApplicationId is adopted, not a copy.
+            var createInNewApp = moduleDefinitions.Any(x => x.ApplicationId != Guid.Empty && x.ApplicationId != applicationId);
             foreach (var moduleDefinition in moduleDefinitions)
             {
                 if (moduleDefinition.ApplicationId == Guid.Empty)
@@ -182,6 +182,12 @@ namespace GALREVAN.WidgetMng.Business
         /// </summary>
         protected virtual async Task IsValidCode(Guid applicationId, ModuleDefinitionEntity module)
         {
+            // A module with no code was given a fresh id above, and duplicates are allowed.
+            if (string.IsNullOrEmpty(module.Code))
+            {
+                return;
+            }
+
             // => validate special character
             if (!Regex.IsMatch(module.Code, @"^[\w-]+$"))
             {

@@ -79,10 +79,11 @@ public class NavigationService : INavigationService
         // recalculate id
         foreach (var x in entities)
         {
-            if (x.Id == Guid.Empty)
+            if (x.Id == Guid.Empty && !string.IsNullOrEmpty(x.Code))
             {
                 // The id is derived from the application id and the code, so the same code in the
-                // same application always gives the same Guid.
+                // same application always gives the same Guid; an item without a code gets a new
+                // one on insert.
                 x.Id = $"{nameof(NavigationEntity)}-{applicationId}-{x.Code}".GenerateGuidFromString();
             }
             if (x.ApplicationId == Guid.Empty)
@@ -117,14 +118,14 @@ public class NavigationService : INavigationService
         foreach (var entity in entities)
         {
             entity.ApplicationId = applicationId;
-            var existEntity = await FindByCodeAsync(applicationId, entity.Code);
+            var existEntity = string.IsNullOrEmpty(entity.Code) ? null : await FindByCodeAsync(applicationId, entity.Code);
+            var id = entity.Id;
             if (existEntity != null)
             {
                 entity.Id = existEntity.Id;
             }
             else
             {
-                var id = entity.Id;
                 if (!string.IsNullOrEmpty(entity.Code))
                 {
                     entity.Id = $"{nameof(NavigationEntity)}-{applicationId}-{entity.Code}".GenerateGuidFromString();
@@ -133,13 +134,12 @@ public class NavigationService : INavigationService
                 {
                     entity.Id = Guid.NewGuid();
                 }
-                // The old id is saved before it is replaced, so that the parent map can be looked
-                // up by it.
-                if (parentIdsDict.ContainsKey(id))
-                {
-                    parentIdsDict[id] = entity.Id;
-                }
-                
+            }
+            // The old id is saved before it is replaced, so that the parent map can be looked
+            // up by it.
+            if (parentIdsDict.ContainsKey(id))
+            {
+                parentIdsDict[id] = entity.Id;
             }
         }
         

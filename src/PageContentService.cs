@@ -677,13 +677,13 @@ namespace GALREVAN.WidgetMng.Business
                 // A page whose code already exists in this application reuses that page's id, so
                 // the import updates it instead of adding a duplicate.
                 var exist = await FindByCodeAsync(applicationId, entity.Code);
+                var id = entity.Id.ToString();
                 if (exist != null)
                 {
                     entity.Id = exist.Id;
                 }
                 else
                 {
-                    var id = entity.Id.ToString();
                     if (!string.IsNullOrEmpty(entity.Code))
                     {
                         entity.Id = $"{nameof(PageContentEntity)}-{applicationId}-{entity.Code}-{DateTime.Now}".GenerateGuidFromString();
@@ -692,12 +692,12 @@ namespace GALREVAN.WidgetMng.Business
                     {
                         entity.Id = Guid.NewGuid();
                     }
-                    // The key is the id the page arrived with, so children that name that old id
-                    // as their parent can later be pointed at the newly generated id.
-                    if (parentIdsDict.ContainsKey(id))
-                    {
-                        parentIdsDict[id] = entity.Id.ToString();
-                    }
+                }
+                // The key is the id the page arrived with, so children that name that old id
+                // as their parent can later be pointed at the page's id here.
+                if (parentIdsDict.ContainsKey(id))
+                {
+                    parentIdsDict[id] = entity.Id.ToString();
                 }
 
                 entity.LayoutId = Guid.Empty; //case import new >> must be delete

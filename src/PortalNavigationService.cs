@@ -68,11 +68,11 @@ namespace GALREVAN.WidgetMng.Business
         {
             foreach (var entity in entities)
             {
-                if (entity.Id == Guid.Empty)
+                if (entity.Id == Guid.Empty && !string.IsNullOrEmpty(entity.Code))
                 {
                     // The Id is derived from the type name, application id and code, so saving the
                     // same code in the same application always yields the same Id and repeated
-                    // saves hit one record.
+                    // saves hit one record. An entry without a code gets a new Id on insert.
                     entity.Id = GuidUtils.GenerateGuidFromString($"{nameof(PortalNavigationEntity)}-{applicationId}-{entity.Code}");
                 }
 
@@ -114,16 +114,14 @@ namespace GALREVAN.WidgetMng.Business
             {
                 entity.ApplicationId = applicationId;
                 var itemDb = await FindByCodeAsync(applicationId, entity.Code);
+                var oldId = entity.Id;
 
                 if (itemDb != null) 
                 {
-                    // The old Id is not recorded here, so children linked to it keep that value.
                     entity.Id = itemDb.Id;
                 }
                 else
                 {
-                    var oldId = entity.Id;
-
                     if (!string.IsNullOrEmpty(entity.Code))
                     {
                         // Without a code there is nothing stable to derive from, so a random Id is
@@ -134,12 +132,12 @@ namespace GALREVAN.WidgetMng.Business
                     {
                         entity.Id = Guid.NewGuid();
                     }
+                }
 
-                    // Only Ids that some entry uses as a parent need recording.
-                    if (parentIdsDict.ContainsKey(oldId))
-                    {
-                        parentIdsDict[oldId] = entity.Id;
-                    }
+                // Only Ids that some entry uses as a parent need recording.
+                if (parentIdsDict.ContainsKey(oldId))
+                {
+                    parentIdsDict[oldId] = entity.Id;
                 }
             }
 

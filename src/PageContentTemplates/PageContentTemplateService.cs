@@ -62,13 +62,19 @@ namespace GALREVAN.WidgetMng.Business.PageContentTemplates
         {
             var res = await FindAsync(applicationId, id);
             // A template with no layout id yields null rather than a layout lookup. The layout is
-            // looked up by the template's layout id, the one value that a saved template holds.
+            // looked up by the template's layout id, the one value that a saved template holds; a
+            // layout no longer found yields null too.
             if (res == null || (res != null && res.LayoutId == Guid.Empty))
             {
                 return null;
             }
 
             var layout = await _layoutService.FindAsync(applicationId, res.LayoutId);
+            if (layout == null)
+            {
+                return null;
+            }
+
             return new BasePageContentLayoutModel()
             {
                 Id = res.Id,
@@ -164,7 +170,7 @@ public virtual async Task<IEnumerable<PageContentTemplateResponseModel>> SaveAsy
             // application.
             model.LayoutId = Guid.Empty;
 
-            foreach (var pageModuleInfo in model.PageModulesInfo)
+            foreach (var pageModuleInfo in model.PageModulesInfo ?? new List<PageModuleInfo>())
             {
                 pageModuleInfo.Id = Guid.NewGuid();
                 pageModuleInfo.PageId = model.Id;

@@ -27,6 +27,14 @@ namespace GALREVAN.WidgetMng.Business.Tests
             Assert.Equal(0, (await host.Run((IModuleDefinitionService s) => s.GetAllAsync(app, new ModuleDefinitionQueryModel()))).TotalRecords);
             var again = await host.Run((IModuleDefinitionService s) => s.SaveAsync(app, new ModuleDefinitionEntity { Code = "weather", Name = "Weather again" }, host.Actor));
             Assert.Equal(weather.Id, again.Id);
+
+            var radioId = Guid.NewGuid();
+            await host.Run((IModuleDefinitionService s) => s.SaveAsync(app, new ModuleDefinitionEntity { Id = radioId, ApplicationId = app, Code = "radio", Name = "Radio" }, host.Actor));
+            await host.Run((IModuleDefinitionService s) => s.SaveAsync(app, new ModuleDefinitionEntity { Id = radioId, Code = "radio", Name = "Radio 2" }, host.Actor));
+            Assert.Equal("Radio 2", (await host.Run((IModuleDefinitionService s) => s.FindAsync(app, radioId))).Name);
+            await host.Run((IModuleDefinitionService s) => s.SaveAsync(app, new ModuleDefinitionEntity { Name = "Plain" }, host.Actor));
+            await host.Run((IModuleDefinitionService s) => s.SaveAsync(app, new ModuleDefinitionEntity { Name = "Plain too" }, host.Actor));
+            Assert.Equal(4, (await host.Run((IModuleDefinitionService s) => s.GetAllAsync(app, new ModuleDefinitionQueryModel()))).TotalRecords);
         }
 
         [Fact]
@@ -52,6 +60,14 @@ namespace GALREVAN.WidgetMng.Business.Tests
             var again = await host.Run((IModuleContentService s) => s.SaveAsync(app, new ModuleContentEntity { Code = "news", Title = "News again" }, host.Actor));
             Assert.Equal(news.Id, again.Id);
             Assert.Equal("News again", (await host.Run((IModuleContentService s) => s.FindAsync(app, news.Id))).Title);
+
+            var bannerId = Guid.NewGuid();
+            await host.Run((IModuleContentService s) => s.SaveAsync(app, new ModuleContentEntity { Id = bannerId, ApplicationId = app, Code = "banner", Title = "Banner" }, host.Actor));
+            await host.Run((IModuleContentService s) => s.SaveAsync(app, new ModuleContentEntity { Id = bannerId, Code = "banner", Title = "Banner 2" }, host.Actor));
+            Assert.Equal("Banner 2", (await host.Run((IModuleContentService s) => s.FindAsync(app, bannerId))).Title);
+            await host.Run((IModuleContentService s) => s.SaveAsync(app, new ModuleContentEntity { Title = "Note" }, host.Actor));
+            await host.Run((IModuleContentService s) => s.SaveAsync(app, new ModuleContentEntity { Title = "Note too" }, host.Actor));
+            Assert.Equal(4, (await host.Run((IModuleContentService s) => s.GetAllAsync(app, new ModuleContentQueryModel()))).TotalRecords);
         }
     }
 }

@@ -72,6 +72,15 @@ namespace GALREVAN.WidgetMng.Business.Tests
             Assert.Equal(new[] { "today", "header" }, published.Select(x => x.Code));
             Assert.Equal(new[] { "weather-widget", "clock-widget" }, published.Select(x => x.ComponentKey));
             Assert.Equal(5, (await host.Run((IPageContentService s) => s.ListPageModulesByPageAsync(app, page.Id))).Count());
+
+            var source = Guid.NewGuid();
+            var oldBaseId = Guid.NewGuid();
+            await host.Run((IPageContentService s) => s.SaveAsync(app, new[]
+            {
+                new PageContentRequestModel { Id = oldBaseId, ApplicationId = source, Name = "Base", IsBasePage = true },
+                new PageContentRequestModel { Id = Guid.NewGuid(), ApplicationId = source, Name = "Copy", InheritFromPageId = oldBaseId.ToString() }
+            }, host.Actor));
+            Assert.Equal(basePage.Id.ToString(), (await host.Run((IPageContentService s) => s.FindByCodeAsync(app, "copy"))).InheritFromPageId);
         }
     }
 }

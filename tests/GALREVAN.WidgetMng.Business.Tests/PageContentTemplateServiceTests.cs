@@ -46,10 +46,16 @@ namespace GALREVAN.WidgetMng.Business.Tests
             Assert.Equal(new[] { heroId, newsId }, (await host.Run((IPageContentService s) => s.ListPageModulesByPageAsync(app, page.Id))).Select(x => x.Id));
             Assert.Equal("landing", (await host.Run((IPageContentService s) => s.FindPageLayoutByPageAsync(app, page.Id))).LayoutCode);
             Assert.Equal(new[] { "news" }, (await host.Run((IPageContentService s) => s.ListPublishedPageModulesByPageAsync(app, page.Id))).Select(x => x.Code));
+            await host.Run((ILayoutService s) => s.DeleteAsync(app, layout.Id, host.Actor));
+            Assert.Null(await host.Run((IPageContentTemplateService s) => s.FindPageLayoutByPageAsync(app, template.Id)));
 
             await host.Run((IPageContentTemplateService s) => s.DeleteManyAsync(app, new[] { template.Id }, host.Actor));
             Assert.Null(await host.Run((IPageContentTemplateService s) => s.FindAsync(app, template.Id)));
             Assert.Equal(0, (await host.Run((IPageContentTemplateService s) => s.GetAllAsync(app, new PageContentTemplateQueryModel()))).TotalRecords);
+
+            await host.Run((IPageContentTemplateService s) => s.SaveAsync(app, new PageContentTemplateRequestModel { ApplicationId = Guid.NewGuid(), Code = "campaign" }, host.Actor));
+            Assert.Equal(template.Id, (await host.Run((IPageContentTemplateService s) => s.FindByCodeAsync(app, "campaign"))).Id);
+            Assert.Equal(1, (await host.Run((IPageContentTemplateService s) => s.GetAllAsync(app, new PageContentTemplateQueryModel()))).TotalRecords);
         }
     }
 }

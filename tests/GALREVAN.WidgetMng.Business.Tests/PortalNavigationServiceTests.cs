@@ -33,6 +33,10 @@ namespace GALREVAN.WidgetMng.Business.Tests
             await host.Run((IPortalNavigationService s) => s.DeleteAsync(app, home.Id, host.Actor));
             Assert.Null(await host.Run((IPortalNavigationService s) => s.FindAsync(app, home.Id)));
             Assert.True(await host.Run((IPortalNavigationService s) => s.IsCodeAvailable(app, "home", null)));
+
+            await host.Run((IPortalNavigationService s) => s.SaveAsync(app, new PortalNavigationEntity { Name = "Divider" }, host.Actor));
+            await host.Run((IPortalNavigationService s) => s.SaveAsync(app, new PortalNavigationEntity { Name = "Divider too" }, host.Actor));
+            Assert.Equal(3, (await host.Run((IPortalNavigationService s) => s.ListAllAsync(app, new PortalNavigationQueryModel()))).Count());
         }
 
         [Fact]
@@ -42,10 +46,14 @@ namespace GALREVAN.WidgetMng.Business.Tests
             var app = host.ApplicationId;
             var source = Guid.NewGuid();
             var oldParentId = Guid.NewGuid();
+            var oldGuidesId = Guid.NewGuid();
+            var guides = await host.Run((IPortalNavigationService s) => s.SaveAsync(app, new PortalNavigationEntity { Code = "guides", Name = "Guides" }, host.Actor));
             await host.Run((IPortalNavigationService s) => s.SaveAsync(app, new[]
             {
                 new PortalNavigationEntity { Id = Guid.NewGuid(), ApplicationId = source, Code = "api", Name = "API", ParentId = oldParentId },
-                new PortalNavigationEntity { Id = oldParentId, ApplicationId = source, Code = "docs", Name = "Docs", LinkTypeObj = "page" }
+                new PortalNavigationEntity { Id = oldParentId, ApplicationId = source, Code = "docs", Name = "Docs", LinkTypeObj = "page" },
+                new PortalNavigationEntity { Id = oldGuidesId, ApplicationId = source, Code = "guides", Name = "Guides" },
+                new PortalNavigationEntity { Id = Guid.NewGuid(), ApplicationId = source, Code = "howto", Name = "How to", ParentId = oldGuidesId }
             }, host.Actor));
 
             var parent = await host.Run((IPortalNavigationService s) => s.FindByCodeAsync(app, "docs"));
@@ -53,6 +61,7 @@ namespace GALREVAN.WidgetMng.Business.Tests
             Assert.NotEqual(oldParentId, parent.Id);
             Assert.Equal(parent.Id, child.ParentId);
             Assert.Equal((app, "page"), (parent.ApplicationId, parent.LinkTypeObj.ToString()));
+            Assert.Equal(guides.Id, (await host.Run((IPortalNavigationService s) => s.FindByCodeAsync(app, "howto"))).ParentId);
         }
     }
 }
