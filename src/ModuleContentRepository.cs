@@ -216,8 +216,8 @@ namespace GALREVAN.WidgetMng.Business
                 lstExist.Add(moduleContent);
             }
 
-            // Cache keys are removed only after the save, so no read can cache the row again while it
-            // is not yet deleted.
+            // Cache keys are removed only after the save, so no read can cache the row again
+            // while it is not yet deleted.
             await _dbContext.SaveChangesAsync();
             foreach (var id in deleteIds)
             {

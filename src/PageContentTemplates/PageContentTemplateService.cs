@@ -126,9 +126,9 @@ public virtual async Task<IEnumerable<PageContentTemplateResponseModel>> SaveAsy
 
         if (existing != null)
         {
-            // A soft-deleted template with the same code is reused: its id is taken and the row
-            // stays marked deleted, so saving the code again updates that row instead of inserting
-            // a duplicate code.
+            // A soft-deleted template with the same code is reused: its id is taken, so saving the
+            // code again updates that row instead of inserting a duplicate code; the repository
+            // clears the deleted mark as it writes.
             if (existing.IsDeleted)
             {
                 model.Id = existing.Id;
