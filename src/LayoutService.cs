@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using GALREVAN.Framework.Common;
 using GALREVAN.Framework.Business;
 
 namespace GALREVAN.WidgetMng.Business
@@ -33,15 +32,15 @@ namespace GALREVAN.WidgetMng.Business
 
         public virtual async Task<Pagination<LayoutResponseModel>> GetAllAsync(Guid applicationId, LayoutQueryModel queryModel)
         {
-            var entitites = await _layoutRepository.GetAllAsync(applicationId, queryModel);
+            var entities = await _layoutRepository.GetAllAsync(applicationId, queryModel);
             return new Pagination<LayoutResponseModel>
             {
-                CurrentPage = entitites.CurrentPage,
-                PageSize = entitites.PageSize,
-                TotalPages = entitites.TotalPages,
-                TotalRecords = entitites.TotalRecords,
-                NumberOfRecords = entitites.NumberOfRecords,
-                Content = entitites.Content.Select(x => x.AutoMap<LayoutEntity, LayoutResponseModel>())
+                CurrentPage = entities.CurrentPage,
+                PageSize = entities.PageSize,
+                TotalPages = entities.TotalPages,
+                TotalRecords = entities.TotalRecords,
+                NumberOfRecords = entities.NumberOfRecords,
+                Content = entities.Content.Select(x => x.AutoMap<LayoutEntity, LayoutResponseModel>())
             };
         }
 
