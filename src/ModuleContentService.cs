@@ -72,9 +72,9 @@ namespace GALREVAN.WidgetMng.Business
 
         #region Save
 
-        public virtual async Task<ModuleContentEntity> SaveAsync(Guid applicationId, ModuleContentEntity moduleDefinition, RequestUser actor)
+        public virtual async Task<ModuleContentEntity> SaveAsync(Guid applicationId, ModuleContentEntity moduleContent, RequestUser actor)
         {
-            var res = await SaveAsync(applicationId, new[] { moduleDefinition }, actor);
+            var res = await SaveAsync(applicationId, new[] { moduleContent }, actor);
             return res.FirstOrDefault();
         }
 

@@ -225,9 +225,9 @@ namespace GALREVAN.WidgetMng.Business
             // Cache entries are removed only after the save succeeds, so a failed save leaves the
             // cache as it was.
             await _dbContext.SaveChangesAsync();
-            foreach (var modfyId in updated.Select(x => x.Id))
+            foreach (var modifiedId in updated.Select(x => x.Id))
             {
-                this.InvalidCache(applicationId, modfyId);
+                this.InvalidCache(applicationId, modifiedId);
             }
 
             return updated;
@@ -300,7 +300,7 @@ namespace GALREVAN.WidgetMng.Business
             {
                 // Builds an OR across all search terms: a row matches if any term appears in its
                 // name, code, title or description.
-                var query2 = PredicateBuilder.New<ModuleDefinitionEntity>();
+                var textSearchPredicate = PredicateBuilder.New<ModuleDefinitionEntity>();
                 foreach (var arrTextSearch in queryModel.ListTextSearch)
                 {
                     {
@@ -308,14 +308,14 @@ namespace GALREVAN.WidgetMng.Business
                         var textSearch = arrTextSearch;
                         // Terms are lowercased but the columns are not, so case handling depends
                         // on the database collation.
-                        query2 = query2.Or(p => p.Name.Contains(textSearch.ToLower()) ||
+                        textSearchPredicate = textSearchPredicate.Or(p => p.Name.Contains(textSearch.ToLower()) ||
                                                 p.Code.Contains(textSearch.ToLower()) ||
                                                 p.Title.Contains(textSearch.ToLower()) ||
                                                 p.Description.Contains(textSearch.ToLower()));
                     }
                 }
 
-                query = query.Where(query2);
+                query = query.Where(textSearchPredicate);
             }
 
             if (!string.IsNullOrWhiteSpace(queryModel.FullTextSearch))

@@ -13,7 +13,7 @@ using GALREVAN.WidgetMng.Entities;
 namespace GALREVAN.WidgetMng.Business
 {
     /// <summary>
-    /// The service of module module
+    /// The service of module definitions
     /// </summary>
     public class ModuleDefinitionService : IModuleDefinitionService
     {

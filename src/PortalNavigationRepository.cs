@@ -270,11 +270,11 @@ namespace GALREVAN.WidgetMng.Business
                 // The terms are combined with OR, so a row matching any one term is returned. Each
                 // term is compared in lower case against the columns as stored.
                 var predicate = PredicateBuilder.New<PortalNavigationEntity>();
-                foreach (var query2 in queryModel.ListTextSearch)
+                foreach (var textSearch in queryModel.ListTextSearch)
                 {
-                    predicate = predicate.Or(p => p.Name.Contains(query2.ToLower())
-                        || p.Code.Contains(query2.ToLower())
-                        || p.Title.Contains(query2.ToLower())
+                    predicate = predicate.Or(p => p.Name.Contains(textSearch.ToLower())
+                        || p.Code.Contains(textSearch.ToLower())
+                        || p.Title.Contains(textSearch.ToLower())
                         );
                 }
                 query = query.Where(predicate);
@@ -283,10 +283,10 @@ namespace GALREVAN.WidgetMng.Business
             if (!string.IsNullOrWhiteSpace(queryModel.FullTextSearch))
             {
                 // The search text is lowered once. Name, Code and Title are matched as stored.
-                var query2 = queryModel.FullTextSearch.ToLower();
-                query = query.Where(x => x.Name.Contains(query2)
-                    || x.Code.Contains(query2)
-                    || x.Title.Contains(query2)
+                var textSearch = queryModel.FullTextSearch.ToLower();
+                query = query.Where(x => x.Name.Contains(textSearch)
+                    || x.Code.Contains(textSearch)
+                    || x.Title.Contains(textSearch)
                     );
             }
 

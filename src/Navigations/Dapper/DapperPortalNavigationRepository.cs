@@ -206,10 +206,10 @@ namespace GALREVAN.WidgetMng.Business.Navigations.Dapper
                     exist.UpdateTracking(actorId);
                 }
 
-                var effectedRow = await connection.ExecuteAsync(strDapperQuery, dapperArgs, commandType: CommandType.Text);
+                var affectedRows = await connection.ExecuteAsync(strDapperQuery, dapperArgs, commandType: CommandType.Text);
                 // Any other row count, 0 for example, drops the item from the result silently
                 // without raising an error.
-                if (effectedRow == 1) updatedPortalNavigations.Add(exist);
+                if (affectedRows == 1) updatedPortalNavigations.Add(exist);
                 exist = null;
             }
 
