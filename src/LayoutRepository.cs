@@ -81,8 +81,7 @@ namespace GALREVAN.WidgetMng.Business
             // is absent or deleted may therefore be cached as null until the key is removed.
             return await _cacheService.GetOrCreate(cacheKey, async () =>
             {
-                var res = await FindWithoutCacheAsync(applicationId, layoutId);
-                return res;
+                return await FindWithoutCacheAsync(applicationId, layoutId);
             });
         }
         public virtual async Task<LayoutEntity> FindByCodeAsync(Guid applicationId, string code)
@@ -138,7 +137,7 @@ namespace GALREVAN.WidgetMng.Business
                 }
                 if (x == null)
                 {
-                    x = GALREVAN.Framework.Common.AutoMapperUtils.AutoMap<LayoutRequestModel, LayoutEntity>(e);
+                    x = e.AutoMap<LayoutRequestModel, LayoutEntity>();
                     // The mapped request carries no application, so the owning application is set
                     // here, after mapping.
                     x.ApplicationId = applicationId;
@@ -210,7 +209,7 @@ namespace GALREVAN.WidgetMng.Business
                 }
                 if (x == null)
                 {
-                    x = GALREVAN.Framework.Common.AutoMapperUtils.AutoMap<LayoutPatchUpdateRequestModel, LayoutEntity>(entity);
+                    x = entity.AutoMap<LayoutPatchUpdateRequestModel, LayoutEntity>();
                     x.ApplicationId = applicationId;
                     x.CreateTracking(actorId);
                     createNew = true;

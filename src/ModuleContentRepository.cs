@@ -61,8 +61,7 @@ namespace GALREVAN.WidgetMng.Business
             // so the result keeps the input count and order.
             foreach (var contentId in moduleIds)
             {
-                var rs = await FindAsync(applicationId, contentId);
-                result.Add(rs);
+                result.Add(await FindAsync(applicationId, contentId));
             }
             return result;
         }
@@ -208,7 +207,7 @@ namespace GALREVAN.WidgetMng.Business
                 var moduleContent = await FindAsync(applicationId, id);
                 if(moduleContent == null)
                 {
-                    throw new System.ArgumentException("ModuleDefinitionNotFound");
+                    throw new ArgumentException("ModuleDefinitionNotFound");
                 }
 
                 moduleContent.IsDeleted = true;

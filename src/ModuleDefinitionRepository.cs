@@ -74,8 +74,7 @@ namespace GALREVAN.WidgetMng.Business
             var result = new List<ModuleDefinitionEntity>();
             foreach (var moduleId in moduleIds)
             {
-                var moduleDef = await FindAsync(applicationId, moduleId, ignoreCache);
-                result.Add(moduleDef);
+                result.Add(await FindAsync(applicationId, moduleId, ignoreCache));
             }
 
             return result;
@@ -301,18 +300,14 @@ namespace GALREVAN.WidgetMng.Business
                 // Builds an OR across all search terms: a row matches if any term appears in its
                 // name, code, title or description.
                 var textSearchPredicate = PredicateBuilder.New<ModuleDefinitionEntity>();
-                foreach (var arrTextSearch in queryModel.ListTextSearch)
+                foreach (var textSearch in queryModel.ListTextSearch)
                 {
-                    {
-                        // Copies the loop value so each predicate keeps its own term.
-                        var textSearch = arrTextSearch;
-                        // Terms are lowercased but the columns are not, so case handling depends
-                        // on the database collation.
-                        textSearchPredicate = textSearchPredicate.Or(p => p.Name.Contains(textSearch.ToLower()) ||
-                                                p.Code.Contains(textSearch.ToLower()) ||
-                                                p.Title.Contains(textSearch.ToLower()) ||
-                                                p.Description.Contains(textSearch.ToLower()));
-                    }
+                    // Terms are lowercased but the columns are not, so case handling depends
+                    // on the database collation.
+                    textSearchPredicate = textSearchPredicate.Or(p => p.Name.Contains(textSearch.ToLower()) ||
+                                            p.Code.Contains(textSearch.ToLower()) ||
+                                            p.Title.Contains(textSearch.ToLower()) ||
+                                            p.Description.Contains(textSearch.ToLower()));
                 }
 
                 query = query.Where(textSearchPredicate);

@@ -52,8 +52,7 @@ namespace GALREVAN.WidgetMng.Business
             // entries are reused across calls. Only the id list hits the database directly.
             foreach (var id in queryIds)
             {
-                var r = await FindAsync(applicationId, id);
-                result.Add(r);
+                result.Add(await FindAsync(applicationId, id));
             }
 
             return result;

@@ -34,7 +34,7 @@ namespace GALREVAN.WidgetMng.Business.PageContentTemplates
         public virtual async Task<Pagination<PageContentTemplateResponseModel>> GetAllAsync(Guid applicationId, PageContentTemplateQueryModel queryModel)
         {
             var pageEntityPagination = await _pageContentTemplateRepository.GetAllAsync(applicationId, queryModel);
-            var pageModelPagination = new Pagination<PageContentTemplateResponseModel>
+            return new Pagination<PageContentTemplateResponseModel>
             {
                 CurrentPage = pageEntityPagination.CurrentPage,
                 PageSize = pageEntityPagination.PageSize,
@@ -43,7 +43,6 @@ namespace GALREVAN.WidgetMng.Business.PageContentTemplates
                 TotalRecords = pageEntityPagination.TotalRecords,
                 Content = pageEntityPagination.Content.Select(x => x.AutoMap<PageContentTemplateEntity, PageContentTemplateResponseModel>())
             };
-            return pageModelPagination;
         }
 
         public virtual async Task<PageContentTemplateResponseModel> FindAsync(Guid applicationId, Guid pageTemplateId)
@@ -233,9 +232,7 @@ public virtual async Task<IEnumerable<PageContentTemplateResponseModel>> SaveAsy
 
         public virtual async Task<List<PageModuleInfo>> GetAllModuleAsync(Guid applicationId, Guid pageTemplateId)
         {
-            // The cast yields null both when the template is missing and when the model is not a
-            // BasePageContentResponseModel; both report PageTemplateNotFound.
-            var pageTemplate = await FindAsync(applicationId, pageTemplateId) as BasePageContentResponseModel;
+            var pageTemplate = await FindAsync(applicationId, pageTemplateId);
             if (pageTemplate == null)
             {
                 throw new ArgumentException("PageTemplateNotFound");
@@ -383,7 +380,6 @@ public virtual async Task<IEnumerable<PageContentTemplateResponseModel>> SaveAsy
 
         private PageContentTemplateEntity MapRequestToEntity(Guid applicationId, PageContentTemplateRequestModel entity, RequestUser actor)
         {
-            var id = entity.Id;
             var model = new PageContentTemplateEntity
             {
                 Code = entity.Code,
@@ -401,7 +397,7 @@ public virtual async Task<IEnumerable<PageContentTemplateResponseModel>> SaveAsy
                 MetadataContentObj = entity.MetadataContentObj,
                 ACLObject = entity.ACLObject,
                 PageModulesInfo = entity.PageModulesInfo,
-                Id = id
+                Id = entity.Id
             };
             // An empty id means a new template; a fresh id is issued here, so callers never get an
             // entity with Guid.Empty as its id.

@@ -55,9 +55,7 @@ namespace GALREVAN.WidgetMng.Business.Navigations.Dapper
             // Only the first result set is read; a missing row yields null instead of an
             // exception.
             var gridReader = await conn.QueryMultipleAsync(strDapperQuery, dapperArgs, commandType: CommandType.Text);
-            var entityProps = await gridReader.ReadFirstOrDefaultAsync<PortalNavigationEntity>();
-
-            return entityProps;
+            return await gridReader.ReadFirstOrDefaultAsync<PortalNavigationEntity>();
         }
         /// <summary>
         /// Looks an item up by code within one application; if several rows share a code, whichever
@@ -77,9 +75,7 @@ namespace GALREVAN.WidgetMng.Business.Navigations.Dapper
         };
 
             var gridReader = await conn.QueryMultipleAsync(strDapperQuery, dapperArgs, commandType: CommandType.Text);
-            var entityProps = await gridReader.ReadFirstOrDefaultAsync<PortalNavigationEntity>();
-
-            return entityProps;
+            return await gridReader.ReadFirstOrDefaultAsync<PortalNavigationEntity>();
         }
 
         /// <summary>
@@ -120,25 +116,25 @@ namespace GALREVAN.WidgetMng.Business.Navigations.Dapper
                 // over into an update.
                 dapperArgs = new Dictionary<string, object>
             {
-                {$"@applicationId", applicationId },
-                {$"@type", entity.Type },
-                {$"@code", entity.Code},
-                {$"@name", entity.Name},
-                {$"@title", entity.Title},
-                {$"@objectType", entity.ObjectType},
-                {$"@objectId", entity.ObjectId},
-                {$"@parentId", entity.ParentId},
-                {$"@linkType", entity.LinkType},
-                {$"@urlPath", entity.UrlPath},
-                {$"@iconClass", entity.IconClass},
-                {$"@iconColor", entity.IconColor},
-                {$"@order", entity.Order},
-                {$"@labelsObjsJson", (entity.LabelsObjs != null ? JsonConvert.SerializeObject(entity.LabelsObjs) : null) },
-                {$"@isPublish", entity.IsPublish },
-                {$"@publishStartDate", entity.PublishStartDate },
-                {$"@hasChild", entity.HasChild },
-                {$"@lastModifiedOnDate", DateTime.UtcNow },
-                {$"@lastModifiedByUserId", actorId }
+                {"@applicationId", applicationId },
+                {"@type", entity.Type },
+                {"@code", entity.Code},
+                {"@name", entity.Name},
+                {"@title", entity.Title},
+                {"@objectType", entity.ObjectType},
+                {"@objectId", entity.ObjectId},
+                {"@parentId", entity.ParentId},
+                {"@linkType", entity.LinkType},
+                {"@urlPath", entity.UrlPath},
+                {"@iconClass", entity.IconClass},
+                {"@iconColor", entity.IconColor},
+                {"@order", entity.Order},
+                {"@labelsObjsJson", (entity.LabelsObjs != null ? JsonConvert.SerializeObject(entity.LabelsObjs) : null) },
+                {"@isPublish", entity.IsPublish },
+                {"@publishStartDate", entity.PublishStartDate },
+                {"@hasChild", entity.HasChild },
+                {"@lastModifiedOnDate", DateTime.UtcNow },
+                {"@lastModifiedByUserId", actorId }
             };
                 // Creation stamps are added only on insert, so an update never overwrites the
                 // original creator or creation time.
@@ -146,7 +142,7 @@ namespace GALREVAN.WidgetMng.Business.Navigations.Dapper
                 {
                     dapperArgs.Add("@createdOnDate", DateTime.UtcNow);
                     dapperArgs.Add("@createdByUserId", actorId);
-                    dapperArgs.Add($"@id", entity.Id);
+                    dapperArgs.Add("@id", entity.Id);
 
                     entity.ApplicationId = applicationId;
                     entity.CreateTracking(actorId);
@@ -210,7 +206,6 @@ namespace GALREVAN.WidgetMng.Business.Navigations.Dapper
                 // Any other row count, 0 for example, drops the item from the result silently
                 // without raising an error.
                 if (affectedRows == 1) updatedPortalNavigations.Add(exist);
-                exist = null;
             }
 
             return updatedPortalNavigations;
