@@ -139,9 +139,7 @@ public class NavigationRepository : INavigationRepository
                 x.LabelsObjs = e.LabelsObjs;
                 x.IsPublish = e.IsPublish;
                 x.PublishStartDate = e.PublishStartDate;
-                x.Order = e.Order;
                 x.HasChild = e.HasChild;
-                x.LabelsObjs = e.LabelsObjs;
 
                 x.UpdateTracking(actorId);
                 _dbContext.NavigationEntities.Update(x);

@@ -87,7 +87,7 @@ namespace GALREVAN.WidgetMng.Business
         {
             var res = await FindAsync(applicationId, id, ignoreCache);
             // A page with neither layout id nor layout code has no layout, and null is returned.
-            if (res == null || (res != null && res.LayoutId == Guid.Empty && string.IsNullOrEmpty(res.LayoutCode)))
+            if (res == null || (res.LayoutId == Guid.Empty && string.IsNullOrEmpty(res.LayoutCode)))
             {
                 return null;
             }
@@ -141,7 +141,7 @@ namespace GALREVAN.WidgetMng.Business
             var pageModulesInfos = page?.PageModulesInfo ?? new List<PageModuleInfo>();
             var basePages = new List<PageContentResponseModel>();
             await GetBasePages(applicationId, basePages, page, ignoreCache);
-            if (basePages.Any() == true)
+            if (basePages.Any())
             {
                 foreach (var basePage in basePages)
                 {
@@ -216,20 +216,17 @@ namespace GALREVAN.WidgetMng.Business
                         {
                             continue;
                         }
-                        if (moduleContent != null)
+                        if (moduleContent.IsPublish == null || moduleContent.IsPublish == false)
                         {
-                            if (moduleContent.IsPublish == null || moduleContent.IsPublish == false)
-                            {
-                                continue;
-                            }
-                            if (moduleContent.PublishStartDate != null && moduleContent.PublishStartDate > now)
-                            {
-                                continue;
-                            }
-                            if (moduleContent.PublishEndDate != null && moduleContent.PublishEndDate < now)
-                            {
-                                continue;
-                            }
+                            continue;
+                        }
+                        if (moduleContent.PublishStartDate != null && moduleContent.PublishStartDate > now)
+                        {
+                            continue;
+                        }
+                        if (moduleContent.PublishEndDate != null && moduleContent.PublishEndDate < now)
+                        {
+                            continue;
                         }
                         pageModulesInfo.MetadataContentObj = moduleContent.MetadataContentObj;
                         pageModulesInfo.Title = moduleContent.Title;
@@ -325,7 +322,6 @@ namespace GALREVAN.WidgetMng.Business
                 }
 
                 pageContentEntities.Add(pageContentEntity);
-                exist = null;
             }
 
             // Entities carrying another application's id are treated as an import: ids, parent
@@ -700,14 +696,14 @@ namespace GALREVAN.WidgetMng.Business
                     parentIdsDict[id] = entity.Id.ToString();
                 }
 
-                entity.LayoutId = Guid.Empty; //case import new >> must be delete
+                entity.LayoutId = Guid.Empty; // cleared on import
                 if (entity.PageModulesInfo != null && entity.PageModulesInfo.Any())
                 {
                     foreach (var info in entity.PageModulesInfo)
                     {
                         info.Id = Guid.NewGuid();
                         info.PageId = entity.Id;
-                        info.ModuleId = Guid.Empty; //case import new >> must be delete
+                        info.ModuleId = Guid.Empty; // cleared on import
                         info.ApplicationId = applicationId;
                     }
                 }

@@ -189,9 +189,7 @@ namespace GALREVAN.WidgetMng.Business
                 existed.LabelsObjs = entity.LabelsObjs;
                 existed.IsPublish = entity.IsPublish;
                 existed.PublishStartDate = entity.PublishStartDate;
-                existed.Order = entity.Order;
                 existed.HasChild = entity.HasChild;
-                existed.LabelsObjs = entity.LabelsObjs;
 
                 existed.UpdateTracking(actorId);
 

@@ -107,7 +107,7 @@ namespace GALREVAN.WidgetMng.Business
         /// </summary>
         private async Task<IEnumerable<PortalNavigationEntity>> RecreateIdAndParentIdAsync(Guid applicationId, IEnumerable<PortalNavigationEntity> entities)
         {
-            // Tạo dictionary để lưu trữ mapping từ Id cũ sang Id mới
+            // Maps each old parent Id to the new Id of the entry that had it.
             var parentIdsDict = entities.Where(x => x.ParentId.HasValue).Select(x => x.ParentId).Distinct().ToDictionary(t => t, t => t);
 
             foreach (var entity in entities)
@@ -124,12 +124,12 @@ namespace GALREVAN.WidgetMng.Business
                 {
                     if (!string.IsNullOrEmpty(entity.Code))
                     {
-                        // Without a code there is nothing stable to derive from, so a random Id is
-                        // used.
                         entity.Id = GuidUtils.GenerateGuidFromString($"{nameof(PortalNavigationEntity)}-{applicationId}-{entity.Code}");
                     }
                     else
                     {
+                        // Without a code there is nothing stable to derive from, so a random Id is
+                        // used.
                         entity.Id = Guid.NewGuid();
                     }
                 }
@@ -158,7 +158,7 @@ namespace GALREVAN.WidgetMng.Business
 
         
         /// <summary>
-        /// 1. Kiểm tra code xem có hợp lệ hay không
+        /// 1. Check that the code is well formed
 		/// 2. Check exist
         /// </summary>
         /// <param name="applicationId"></param>

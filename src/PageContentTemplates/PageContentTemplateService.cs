@@ -63,7 +63,7 @@ namespace GALREVAN.WidgetMng.Business.PageContentTemplates
             // A template with no layout id yields null rather than a layout lookup. The layout is
             // looked up by the template's layout id, the one value that a saved template holds; a
             // layout no longer found yields null too.
-            if (res == null || (res != null && res.LayoutId == Guid.Empty))
+            if (res == null || res.LayoutId == Guid.Empty)
             {
                 return null;
             }
